@@ -201,43 +201,12 @@ public class ElementBase : MonoBehaviour {
     }
     public void IncreaseSortingOrder(int value)
     {
-        sortingOrder += value;
-
-        SpriteRenderer[] spriteRenderers = GetComponentsInChildren<SpriteRenderer>();
-        if(spriteRenderers.Length == 1)
-        {
-            spriteRenderers[0].sortingOrder = sortingOrder;
-        }
-        else
-        {
-            foreach (SpriteRenderer spriteRenderer in spriteRenderers)
-            {
-                // Unlike SetSortingOrder, this adds the new total to each current order, so
-                // repeated steps grow faster than the stored value.
-                spriteRenderer.sortingOrder = spriteRenderer.sortingOrder + sortingOrder;               
-            }
-        }       
+        SetSortingOrder(sortingOrder + value);
     }
     public void DecreaseSortingOrder(int value)
     {
-        sortingOrder -= value;
-            // The stored level never goes below 0, but with several renderers their current orders
-            // are still reduced by the level.
-            if (sortingOrder < 0)
-                sortingOrder = 0;
-
-        SpriteRenderer[] spriteRenderers = GetComponentsInChildren<SpriteRenderer>();
-        if (spriteRenderers.Length == 1)
-        {
-            spriteRenderers[0].sortingOrder = sortingOrder;
-        }
-        else
-        {
-            foreach (SpriteRenderer spriteRenderer in spriteRenderers)
-            {
-                spriteRenderer.sortingOrder = spriteRenderer.sortingOrder - sortingOrder;               
-            }
-        }        
+        // The level never goes below 0.
+        SetSortingOrder(Mathf.Max(0, sortingOrder - value));
     }
 
     #endregion
@@ -252,9 +221,11 @@ public class ElementBase : MonoBehaviour {
             spriteRenderer.enabled = isVisible;
         }
     }
+    private int gridMode;
+    public void SetGridMode(int mode) { gridMode = mode; } // -1: not snapped (Shift held or grids off)
     public void CorrectGridPos()
     {
-        if (AllignToGrid)
+        if (AllignToGrid && gridMode != -1 && ConfigSaveData.Instance.gridsEnabled)
         {
             if (bc == null)
                 bc = GetComponent<BoxCollider2D>();

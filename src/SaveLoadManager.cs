@@ -126,10 +126,10 @@ public class SaveLoadManager : MonoBehaviour
     //Auto Save
     public static void SaveDesktop()
     {
-        // Config is saved first so a default path chosen inside SaveDesktop(string) is not yet in
-        // the config file; SaveAll saves config again before this call.
-        SaveConfig("SaveLoadManager >> SaveDesktop()");
+        // The desktop is written first so that a default path chosen inside SaveDesktop(string) is
+        // in the config saved after it.
         SaveDesktop(ConfigSaveData.Instance.defSaveFile);
+        SaveConfig("SaveLoadManager >> SaveDesktop()");
     }
 
 
