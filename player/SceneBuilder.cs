@@ -134,8 +134,8 @@ public static class SceneBuilder
         Btn(sp.transform, "BtnSubmit", "OK", 1040, 490, 140, 40).onClick.AddListener(Shortcut.SubmitCommand);
         btnShortcut.onClick.AddListener(() => { sp.SetActive(true); menu.SetActive(false); });
 
-        var warning = UI("WarningPanel", c, 960, 800, 600, 100);
-        Label(warning.transform, "WarningText", "Warning: this is a test version.", 960, 800, 580, 90);
+        var warning = UI("WarningPanel", c, 940, 800, 480, 100);
+        Label(warning.transform, "WarningText", "Warning: this is a test version.", 940, 800, 460, 90);
 
         var box = UI("SelectionBox", c, 960, 540, 0, 0);
         var rt = (RectTransform)box.transform;
@@ -181,13 +181,13 @@ public static class SceneBuilder
         new GameObject("ForegroundWindowWatcher").AddComponent<ForegroundWindowWatcher>();
 
         // Debug readouts (right side), after MainScript so they see its Debug flag on Start.
-        var t1 = Label(c, "DebugText1", "", 1550, 1050, 700, 30);
+        var t1 = Label(c, "DebugText1", "", 1600, 1050, 600, 30);
         t1.gameObject.AddComponent<DebugText1>().debugText1 = t1;
-        var t2 = Label(c, "DebugText2", "", 1550, 1015, 700, 30);
+        var t2 = Label(c, "DebugText2", "", 1600, 1015, 600, 30);
         t2.gameObject.AddComponent<DebugText2>().debugText2 = t2;
-        var t5 = Label(c, "DebugText5", "", 1550, 980, 700, 30);
+        var t5 = Label(c, "DebugText5", "", 1600, 980, 600, 30);
         t5.gameObject.AddComponent<DebugText5>().debugText5 = t5;
-        var t3 = Label(c, "DebugText3", "", 1550, 600, 700, 700);
+        var t3 = Label(c, "DebugText3", "", 1600, 600, 600, 700);
         t3.gameObject.AddComponent<DebugText3>().debuText3 = t3;
     }
 
@@ -221,6 +221,7 @@ public static class SceneBuilder
         Utils.FindChildRecursive(cat.gameObject, "preview").AddComponent<Animator>();
         cat.pupils = Sprite2D("pupils", cat.transform, new Vector3(0, 0.6f, 0), 128, 1);
         cat.mouth = Sprite2D("mouth", cat.transform, new Vector3(0, -0.9f, 0), 96, 2);
+        cat.mouth.SetActive(false); // shut until a press, so hiding the dragged cat leaves its sprite alone
         CatPrefab = cat.gameObject;
 
         foreach (var go in new[] { IconPrefab, TempIconPrefab, IconPresetPrefab, GadgetPresetPrefab, GhostPrefab, CatPrefab })
