@@ -20,6 +20,23 @@ public sealed class PlayerProcess
 
     public string Path_(string relative) => Path.Combine(Dir, relative);
 
+    // A PNG in Icons/ (the blank placeholder image under another name): one icon preset.
+    public void AddIcon(string name)
+    {
+        Directory.CreateDirectory(Path_("Icons"));
+        File.Copy(Path_("DesktopShelf_Data/Resources/icon_error.png"), Path_("Icons/" + name + ".png"));
+    }
+
+    // A program on the player's PATH that appends its arguments to launched.txt (e.g. xdg-open).
+    public void FakeProgram(string name)
+    {
+        Directory.CreateDirectory(Path_("bin"));
+        File.WriteAllText(Path_("bin/" + name), $"#!/bin/sh\necho \"{name} $*\" >> \"{Path_("launched.txt")}\"\n");
+        Process.Start("chmod", $"+x \"{Path_("bin/" + name)}\"").WaitForExit();
+    }
+
+    public string Launched() => File.Exists(Path_("launched.txt")) ? File.ReadAllText(Path_("launched.txt")) : "";
+
     public string Run(string commands, int timeoutSeconds = 90)
     {
         var info = new ProcessStartInfo("mono", "DesktopShelf.exe")
