@@ -1,11 +1,10 @@
 using System.Collections.Generic;
-using System.Linq;
 
 namespace WEACore
 {
     /// <summary>
     /// Registry of the gadgets living on the desktop. Destroyed gadgets (Unity null) are dropped
-    /// whenever the list is touched.
+    /// when a new one is added.
     /// </summary>
     public class DesktopGadgets
     {
@@ -24,22 +23,10 @@ namespace WEACore
 
         private readonly List<Gadget> gadgets = new List<Gadget>();
 
-        public IEnumerable<Gadget> Gadgets
-        {
-            get
-            {
-                gadgets.RemoveAll(g => g == null);
-                return gadgets.ToList();
-            }
-        }
-
         public void AddInstance(Gadget gadget)
         {
             gadgets.RemoveAll(g => g == null);
-            if (gadget != null && !gadgets.Contains(gadget))
-            {
-                gadgets.Add(gadget);
-            }
+            gadgets.Add(gadget);
         }
     }
 }

@@ -8,7 +8,7 @@ namespace SimpleFileBrowser
     {
         public delegate void OnSuccess(string[] paths);
         public delegate void OnCancel();
-        public enum PickMode { Files, Folders, FilesAndFolders }
+        public enum PickMode { Files }
 
         public class Filter
         {
