@@ -221,7 +221,6 @@ public static class SceneBuilder
         Utils.FindChildRecursive(cat.gameObject, "preview").AddComponent<Animator>();
         cat.pupils = Sprite2D("pupils", cat.transform, new Vector3(0, 0.6f, 0), 128, 1);
         cat.mouth = Sprite2D("mouth", cat.transform, new Vector3(0, -0.9f, 0), 96, 2);
-        cat.mouth.SetActive(false); // shut until a press, so hiding the dragged cat leaves its sprite alone
         CatPrefab = cat.gameObject;
 
         foreach (var go in new[] { IconPrefab, TempIconPrefab, IconPresetPrefab, GadgetPresetPrefab, GhostPrefab, CatPrefab })

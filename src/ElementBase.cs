@@ -215,7 +215,7 @@ public class ElementBase : MonoBehaviour {
 
     public void SetVisible(bool isVisible)
     {
-        SpriteRenderer[] spriteRenderers = transform.GetComponentsInChildren<SpriteRenderer>();
+        SpriteRenderer[] spriteRenderers = transform.GetComponentsInChildren<SpriteRenderer>(true);
         foreach (SpriteRenderer spriteRenderer in spriteRenderers)
         {
             spriteRenderer.enabled = isVisible;

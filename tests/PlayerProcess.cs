@@ -48,7 +48,7 @@ public sealed class PlayerProcess
             RedirectStandardError = true,
         };
         info.EnvironmentVariables["LD_LIBRARY_PATH"] = Dir;
-        info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "registry");
+        info.EnvironmentVariables["HOME"] = Dir; // Mono keeps HKEY_CURRENT_USER under $HOME/.mono/registry
         info.EnvironmentVariables["PATH"] = Path.Combine(Dir, "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
         using (var p = Process.Start(info))
         {
