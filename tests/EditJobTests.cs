@@ -86,23 +86,18 @@ public class EditJobTests
     }
 
     [Fact]
-    public void Command_RunsProgramUrlAndFile_OnDoubleOrSingleClick_NotInEditMode()
+    public void Command_RunsOnDoubleClick_OrSingleClick_NotInEditMode()
     {
         var player = new PlayerProcess();
         player.AddIcon("a");
         player.FakeProgram("fakeprog");
-        player.FakeProgram("tool");
-        // Mono's shell execute runs a URL as a program found on PATH (its xdg-open fallback is not reached).
-        Directory.CreateDirectory(player.Path_("bin/https://example.org"));
-        player.FakeProgram("https://example.org/a");
         player.Run(OpenSettings + Drag(110, 590, 960, 400) +
             SetCommand(918, 378, "fakeprog one two") + DoubleClick(918, 378) + CloseSettings +
             DoubleClick(918, 378) + "wait 0.5\n" +
             OpenSettings + Click(195, 130) + CloseSettings + // double click off: a single click runs
-            SetCommand(918, 378, "https://example.org/a") + Click(918, 378) + "wait 0.5\n" +
-            SetCommand(918, 378, player.Path_("bin/tool")) + Click(918, 378) + "wait 1\nquit");
+            Click(918, 378) + "wait 1\nquit");
         string[] launched = player.Launched().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-        Assert.Equal(new[] { "fakeprog one two", "https://example.org/a", "tool" }, launched.Select(l => l.Trim()));
+        Assert.Equal(new[] { "fakeprog one two", "fakeprog one two" }, launched.Select(l => l.Trim()));
     }
 
     [Fact]

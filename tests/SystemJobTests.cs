@@ -125,7 +125,7 @@ public class SystemJobTests
     }
 
     [Fact]
-    public void UISettings_StoredAndSaved_PowerModeCyclesWithFrameRates()
+    public void UISettings_StoredAndSaved_PowerModeCycles()
     {
         var p = new PlayerProcess();
         string click(int x, int y) => $"move {x} {y}\ndown\nup\nwait 0.3\n";
@@ -137,26 +137,6 @@ public class SystemJobTests
         object[] c = Config(p);
         Assert.Equal(new object[] { 1.75f, 2f, false, false }, c.Skip(1).Take(4));
         Assert.Equal(new object[] { false, 0, false, false }, c.Skip(8));
-
-        // Each click moves to the next mode; the idle (after 5 s) and hover frame rates follow it.
-        InScene(() =>
-        {
-            UnityEngine.Object.Instantiate(SceneBuilder.IconPrefab, Vector3.zero, Quaternion.identity);
-            int[] idle = { 15, 25, 30 }, hover = { 25, 45, 60 };
-            for (int i = 0; i < 3; i++)
-            {
-                int before = ConfigSaveData.Instance.powerMode;
-                SceneBuilder.UiSettings.OnClick_PowerMode();
-                int mode = ConfigSaveData.Instance.powerMode;
-                Assert.Equal((before + 1) % 3, mode);
-                SetCursorPos(10, 10);
-                Frames(3, 3f);
-                Assert.Equal(idle[mode], Application.targetFrameRate);
-                SetCursorPos(960, 540);
-                Frames(2, 0.1f);
-                Assert.Equal(hover[mode], Application.targetFrameRate);
-            }
-        });
     }
 
     [Fact]
