@@ -68,45 +68,35 @@ public class TrayManager : MonoBehaviour
 
     private void RunTray()
     {
-        try
+        contextMenu = new ContextMenuStrip();
+        contextMenu.Items.Add(Item("Settings", () =>
         {
-            contextMenu = new ContextMenuStrip();
-            contextMenu.Items.Add(Item("Settings", () =>
-            {
-                MainScript[] mainScripts = FindObjectsByType<MainScript>(FindObjectsSortMode.None);
-                if (mainScripts.Length > 0)
-                    mainScripts[0].SetEditMode();
-            }));
+            MainScript[] mainScripts = FindObjectsByType<MainScript>(FindObjectsSortMode.None);
+            if (mainScripts.Length > 0)
+                mainScripts[0].SetEditMode();
+        }));
 
-            settingsBtnItem = new ToolStripMenuItem("Settings button") { CheckOnClick = true, Checked = settingsBtnChecked };
-            // CheckOnClick has already flipped the mark when Click is raised.
-            settingsBtnItem.Click += (s, e) => { bool on = settingsBtnItem.Checked; MainThreadDispatcher.Enqueue(() => ToggleSettingsBtn(on)); };
-            contextMenu.Items.Add(settingsBtnItem);
+        settingsBtnItem = new ToolStripMenuItem("Settings button") { CheckOnClick = true, Checked = settingsBtnChecked };
+        // CheckOnClick has already flipped the mark when Click is raised.
+        settingsBtnItem.Click += (s, e) => { bool on = settingsBtnItem.Checked; MainThreadDispatcher.Enqueue(() => ToggleSettingsBtn(on)); };
+        contextMenu.Items.Add(settingsBtnItem);
 
-            autoStartItem = new ToolStripMenuItem("Auto start") { CheckOnClick = true, Checked = autoStartChecked };
-            autoStartItem.Click += (s, e) => { bool on = autoStartItem.Checked; MainThreadDispatcher.Enqueue(() => ToggleAutoStart(on)); };
-            contextMenu.Items.Add(autoStartItem);
+        autoStartItem = new ToolStripMenuItem("Auto start") { CheckOnClick = true, Checked = autoStartChecked };
+        autoStartItem.Click += (s, e) => { bool on = autoStartItem.Checked; MainThreadDispatcher.Enqueue(() => ToggleAutoStart(on)); };
+        contextMenu.Items.Add(autoStartItem);
 
-            contextMenu.Items.Add(Item("Save desktop...", SaveLoadManager.SaveDesktopWithDialog));
-            contextMenu.Items.Add(Item("Load desktop...", SaveLoadManager.LoadDesktopWithDialog));
-            contextMenu.Items.Add(Item("Exit", () => Application.Quit()));
+        contextMenu.Items.Add(Item("Save desktop...", SaveLoadManager.SaveDesktopWithDialog));
+        contextMenu.Items.Add(Item("Load desktop...", SaveLoadManager.LoadDesktopWithDialog));
+        contextMenu.Items.Add(Item("Exit", () => Application.Quit()));
 
-            // Invoke / BeginInvoke from other threads need the handle.
-            IntPtr handle = contextMenu.Handle;
+        // Invoke / BeginInvoke from other threads need the handle.
+        IntPtr handle = contextMenu.Handle;
 
-            notifyIcon = new NotifyIcon();
-            notifyIcon.Icon = SystemIcons.Application;
-            notifyIcon.Text = "DesktopShelf";
-            notifyIcon.ContextMenuStrip = contextMenu;
-            notifyIcon.Visible = true;
-        }
-        catch (Exception e)
-        {
-            UnityEngine.Debug.LogError("TrayManager: no tray icon: " + e.Message);
-            contextMenu = null;
-            trayReady.Set();
-            return;
-        }
+        notifyIcon = new NotifyIcon();
+        notifyIcon.Icon = SystemIcons.Application;
+        notifyIcon.Text = "DesktopShelf";
+        notifyIcon.ContextMenuStrip = contextMenu;
+        notifyIcon.Visible = true;
 
         trayReady.Set();
         System.Windows.Forms.Application.Run();
@@ -138,11 +128,7 @@ public class TrayManager : MonoBehaviour
         ContextMenuStrip menu = contextMenu;
         if (menu == null || trayThread == null)
             return;
-        try
-        {
-            menu.BeginInvoke(action);
-        }
-        catch (InvalidOperationException) { } // the menu is already gone
+        menu.BeginInvoke(action);
     }
 
     /// <summary>
