@@ -97,10 +97,8 @@ static class Program
     // Clicks the tray menu item with that text, on the menu's own thread.
     static void Tray(string text)
     {
-        var tray = UnityEngine.Object.FindObjectOfType<TrayManager>();
-        var field = typeof(TrayManager).GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
-            .First(f => f.FieldType == typeof(ContextMenuStrip));
-        var strip = (ContextMenuStrip)field.GetValue(field.IsStatic ? null : tray);
+        var strip = (ContextMenuStrip)typeof(TrayManager).GetField("contextMenu", BindingFlags.Instance | BindingFlags.NonPublic)
+            .GetValue(UnityEngine.Object.FindObjectOfType<TrayManager>());
         var item = strip?.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == text || i.Text.TrimEnd('.', '…') == text.TrimEnd('.', '…'));
         if (item == null || !strip.IsHandleCreated)
             Console.WriteLine("player: no tray menu item " + text);

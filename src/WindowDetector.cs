@@ -81,7 +81,7 @@ public class WindowDetector
     /// <summary>
     /// Returns "Unknown" when the process has exited or cannot be queried.
     /// </summary>
-    private static string GetProcessName(IntPtr hWnd)
+    internal static string GetProcessName(IntPtr hWnd)
     {
         GetWindowThreadProcessId(hWnd, out uint pid);
         try

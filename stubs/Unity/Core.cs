@@ -208,11 +208,8 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale { get; set; } = 1;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; internal set; }
     }
 }

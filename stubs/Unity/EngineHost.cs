@@ -175,7 +175,7 @@ namespace UnityEngine
             objects.Clear(); behaviours.Clear(); pending.Clear(); coroutines.Clear(); invokes.Clear(); assets.Clear();
             hover = null;
             loaded = quitHandled = false;
-            Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0;
+            Time.time = Time.deltaTime = Time.unscaledDeltaTime = 0;
             Time.timeScale = 1;
             Time.frameCount = 0;
             Application.targetFrameRate = -1;
@@ -192,7 +192,6 @@ namespace UnityEngine
             if (!loaded) throw new InvalidOperationException("EngineHost.LoadScene first");
             Time.frameCount++;
             Time.unscaledDeltaTime = dt;
-            Time.unscaledTime += dt;
             Time.deltaTime = dt * Time.timeScale;
             Time.time += Time.deltaTime;
             Input.Poll();

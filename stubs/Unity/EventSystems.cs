@@ -33,7 +33,6 @@ namespace UnityEngine.EventSystems
     public class UIBehaviour : MonoBehaviour
     {
         internal override void OnAdded() => go.EnsureRect();
-        public virtual bool IsActive() => isActiveAndEnabled;
     }
 
     public class EventSystem : MonoBehaviour
