@@ -172,7 +172,7 @@ public class ContextMenu : MonoBehaviour {
                 if (myGadget.gadgetId == 1) // Drone
                 {
                     toggle0.gameObject.SetActive(!toggleAllignToGrid.isOn);
-                    toggle0.GetComponentInChildren<Text>().text = "Flight Mode";
+                    toggle0.GetComponentInChildren<Text>(true).text = "Flight Mode";
                     toggle0.isOn = myGadget.boolParamList[0];
                 }
             }

@@ -205,10 +205,7 @@ public class MainScript : MonoBehaviour
                 .OrderBy(c => c.GetComponent<ElementBase>().SortingOrder) // Sakārto pēc Order
                 .ToList();
 
-            if (sortedColliders.Count > 0)
-            {
-                objColliderUnderCursor = sortedColliders.Last(); // Lielākais Order kļūst par pirmo                
-            }           
+            objColliderUnderCursor = sortedColliders.LastOrDefault(); // Lielākais Order kļūst par pirmo
         }
         else
         {

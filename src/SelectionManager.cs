@@ -206,12 +206,11 @@ public class SelectionManager : MonoBehaviour
         {
             if(collider.gameObject != null)
             {
-                // Every hit object is added to the list, even without an ElementBase. Only objects
-                // that have one get the Selected flag.
-                MainScript.selectedElements.Add(collider.gameObject);
+                // Only desktop elements (objects with an ElementBase) join the selection.
                 ElementBase element = collider.gameObject.GetComponent<ElementBase>();
                 if(element != null)
                 {
+                    MainScript.selectedElements.Add(collider.gameObject);
                     element.Selected = true;
                 }
             }

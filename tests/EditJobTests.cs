@@ -77,12 +77,14 @@ public class EditJobTests
         player.AddIcon("a");
         string output = player.Run(TwoIcons + CloseSettings +
             Drag(918, 378, 700, 700) + "screen\n" + Drag(700, 700, 1350, 378) + "screen\n" +
-            Drag(700, 700, 0, 0) + "screen\nquit");
+            Drag(700, 700, 0, 0) + "screen\n" +
+            "move 1350 378\nwait 0.3\n" + Drag(1856, 982, 1700, 900) + "screen\nquit");
         var s = Screens(output);
         Assert.Contains("Icon(Clone) pos=(-2.39, -1.50", s[0]);
         Assert.Contains("Icon(Clone) pos=(-2.39, -1.50", s[1]);
         Assert.Contains(IconB, s[1]);
         Assert.Contains("Icon(Clone) pos=(-8.39, 4.50", s[2]);
+        Assert.Contains(IconB, s[3]); // hovered last, it stays when the settings button is pressed
     }
 
     [Fact]
@@ -107,11 +109,13 @@ public class EditJobTests
         player.AddIcon("a");
         string output = player.Run(OpenSettings + GadgetsTab + Drag(110, 590, 1400, 300, "") +
             "rdown\nrup\nwait 0.3\nscreen\n" + Click(1400, 369) + Click(1800, 900) + "wait 0.5\nscreen\nwait 1\nscreen\n" +
+            RightClick(1323, 340) + Click(1323, 367) + Click(1800, 900) + // the Ghost's Align on
             "move 130 440\ndown\nup\nwait 0.5\n" + Drag(110, 590, 960, 400) + CloseSettings +
             RightClick(918, 378) + "screen\n" + Click(918, 405) + Click(918, 447) +
             Click(973, 531) + Click(973, 531) + Click(863, 531) + "screen\n" +
             Click(973, 489) + "type 7\nwait 0.3\nscreen\n" + Click(1500, 900) + "move 918 378\nwait 0.5\nscreen\n" +
-            RightClick(918, 378) + Click(918, 615) + "screen\nquit");
+            RightClick(918, 378) + Click(918, 615) + "screen\n" +
+            RightClick(1323, 340) + Click(1323, 367) + "screen\nquit");
         var s = Screens(output);
         Assert.Contains("text \"Flight Mode\"", s[0]);
         string ghost = Line(s[1], "Ghost(Clone) pos");
@@ -126,6 +130,10 @@ public class EditJobTests
         Assert.DoesNotContain("Canvas/ContextMenu", s[6]);
         Assert.Contains("scale=(1.56, 1.56", Line(s[6], IconA)); // not animated: no hover growth
         Assert.DoesNotContain("Icon(Clone)", s[7]);
+        // The Ghost's menu opened with Align on: unticking it shows the Ghost's own Flight Mode (off).
+        Assert.Contains("Toggle0 rect=(x:1223.00, y:651.00, width:200.00, height:40.00) | image none | toggle off", s[8]);
+        Assert.Contains("text \"Flight Mode\"", Line(s[8], "Canvas/ContextMenu/Toggle0/Label"));
+        Assert.DoesNotContain("Exception", output);
     }
 
     [Fact]
@@ -166,10 +174,12 @@ public class EditJobTests
         var player = new PlayerProcess();
         player.AddIcon("a");
         string output = player.Run(TwoIcons + CloseSettings + Click(918, 378) +
-            "key Delete down\nwait 0.1\nkey Delete up\nwait 0.5\nscreen\nquit");
+            "key Delete down\nwait 0.1\nkey Delete up\nwait 0.5\nscreen\n" +
+            OpenSettings + "key Delete down\nwait 0.1\nkey Delete up\nwait 0.5\nscreen\nquit");
         var s = Screens(output);
         Assert.DoesNotContain(IconA, s[0]);
         Assert.Contains(IconB, s[0]);
+        Assert.Contains("SettingsButton pos", s[1]); // a click on it selects nothing to delete
     }
 
     [Fact]
