@@ -144,7 +144,12 @@ public class SystemJobTests
     {
         InScene(() =>
         {
+            UnityEngine.Object.Instantiate(SceneBuilder.IconPrefab, Vector3.zero, Quaternion.identity);
             StandIn_OpenWindow(1234, "Game", 1);
+            Frames(3, 0.6f);
+            SetCursorPos(960, 540); // over the icon and away again: the pause holds
+            Frames(2, 0.6f);
+            SetCursorPos(200, 200);
             Frames(3, 0.6f);
             Assert.Equal(1, Application.targetFrameRate);
             Assert.Equal(0f, Time.timeScale);

@@ -196,7 +196,7 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Input.Poll();
             Starts();
-            Each("FixedUpdate");
+            if (Time.timeScale > 0) Each("FixedUpdate"); // no fixed step while game time is stopped
             EventSystem es = EventSystem.current;
             if (es != null && es.isActiveAndEnabled && !es.go.asset)
                 try { es.Process(); } catch (Exception e) { Debug.LogException(e); }
