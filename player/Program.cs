@@ -25,10 +25,11 @@ static class Program
     static readonly Stopwatch clock = Stopwatch.StartNew();
     static double waitUntil;
 
-    static void Main()
+    static void Main(string[] args)
     {
         SceneBuilder.MakeBuildFolder();
-        EngineHost.LoadScene(SceneBuilder.Build);
+        // -debug ticks MainScript's Debug field, as the inspector would.
+        EngineHost.LoadScene(() => { SceneBuilder.Build(); SceneBuilder.Main.Debug = args.Contains("-debug"); });
         new Thread(() =>
         {
             string line;
