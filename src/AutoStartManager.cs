@@ -59,7 +59,7 @@ public class AutoStartManager : MonoBehaviour
         path = path.Replace("/", "\\");
         string quotedPath = $"\"{path}\"";
 
-        RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+        using RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
         // Existing entries are left untouched, so a moved install keeps its old path until auto
         // start is turned off and on again.
         if (key.GetValue(appName) == null)
@@ -77,7 +77,7 @@ public class AutoStartManager : MonoBehaviour
     {
         if (Application.isEditor) return;
 
-        RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+        using RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
         if (key.GetValue(appName) != null)
         {
             key.DeleteValue(appName);

@@ -144,8 +144,10 @@ public class ContextMenu : MonoBehaviour {
                 Icon myIcon = MainScript.selectedElementForContextMenu.GetComponent<Icon>();
                 if (myIcon != null)
                 {
-                    toggleAllignToGrid.isOn = myIcon.AllignToGrid;
-                    toggle0.isOn = myIcon.Animated;
+                    // Without notify: the listeners would write this element's values onto every
+                    // selected element.
+                    toggleAllignToGrid.SetIsOnWithoutNotify(myIcon.AllignToGrid);
+                    toggle0.SetIsOnWithoutNotify(myIcon.Animated);
                     inputFieldSortingOrder.text = myIcon.SortingOrder.ToString() ?? "";
                 }
             }
@@ -164,7 +166,7 @@ public class ContextMenu : MonoBehaviour {
                 textSortingOrder.gameObject.SetActive(true);
                 inputFieldSortingOrder.gameObject.SetActive(true);
 
-                toggleAllignToGrid.isOn = myGadget.AllignToGrid;
+                toggleAllignToGrid.SetIsOnWithoutNotify(myGadget.AllignToGrid);
                 inputFieldSortingOrder.text = myGadget.SortingOrder.ToString() ?? "";
 
                 // Only gadgetId 1 uses toggle0; for it, toggle0 mirrors boolParamList[0] and hides
@@ -173,7 +175,7 @@ public class ContextMenu : MonoBehaviour {
                 {
                     toggle0.gameObject.SetActive(!toggleAllignToGrid.isOn);
                     toggle0.GetComponentInChildren<Text>(true).text = "Flight Mode";
-                    toggle0.isOn = myGadget.boolParamList[0];
+                    toggle0.SetIsOnWithoutNotify(myGadget.boolParamList[0]);
                 }
             }
         }

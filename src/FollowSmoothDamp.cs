@@ -41,10 +41,14 @@ public class FollowSmoothDamp : MonoBehaviour
 
     void GlobalMousePosition(int x, int y)
     {
-        globalMousePos.x = x;
-        // Hook coordinates have their origin at the top, so y is flipped to match Unity's
-        // bottom-origin screen space.
-        globalMousePos.y = Screen.height - y;
+        // Raised on the hook thread, so the position is set on the main thread.
+        MainThreadDispatcher.Enqueue(() =>
+        {
+            globalMousePos.x = x;
+            // Hook coordinates have their origin at the top, so y is flipped to match Unity's
+            // bottom-origin screen space.
+            globalMousePos.y = Screen.height - y;
+        });
     }
 
     void FlipTargetOffsetTowardsMouse()

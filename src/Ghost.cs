@@ -150,10 +150,13 @@ public class Ghost : Gadget
 	}
     }
     void GlobalMousePosition(int x, int y) {
-	globalMousePos.x = x; 
-	// Hook coordinates have their origin at the top, Unity screen space at the bottom, so Y is
-	// inverted. Example: height 1080, y 100 gives 980.
-	globalMousePos.y = Screen.height - y;
+	// Raised on the hook thread, so the position is set on the main thread.
+	MainThreadDispatcher.Enqueue(() => {
+	    globalMousePos.x = x; 
+	    // Hook coordinates have their origin at the top, Unity screen space at the bottom, so Y is
+	    // inverted. Example: height 1080, y 100 gives 980.
+	    globalMousePos.y = Screen.height - y;
+	});
     }
 
     void FollowCursor() {

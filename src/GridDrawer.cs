@@ -88,6 +88,7 @@ public class GridDrawer : MonoBehaviour
             // Only children named GridLine are removed; other children stay.
             if (child.name.StartsWith("GridLine"))
             {
+                DestroyImmediate(child.GetComponent<LineRenderer>().material); // the line's own material
                 DestroyImmediate(child);
             }
         }
@@ -107,7 +108,7 @@ public class GridDrawer : MonoBehaviour
         lr.startWidth = lineWidth;
         lr.endWidth = lineWidth;
 
-        // Each line gets its own material instance; lines are rebuilt on every redraw.
+        // Each line gets its own material instance, destroyed with the line on the next redraw.
         lr.material = new Material(Shader.Find("Sprites/Default"));
         lr.startColor = gridColor;
         lr.endColor = gridColor;

@@ -281,8 +281,12 @@ public class MainScript : MonoBehaviour
     }
     void GlobalMousePosition(int x, int y)
     {
-        globalMousePos.x = x;
-        globalMousePos.y = Screen.height - y;
+        // Raised on the hook thread: Screen is read, and the position set, on the main thread.
+        MainThreadDispatcher.Enqueue(() =>
+        {
+            globalMousePos.x = x;
+            globalMousePos.y = Screen.height - y;
+        });
     }
 
     // ########## 

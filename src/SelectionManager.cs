@@ -148,8 +148,11 @@ public class SelectionManager : MonoBehaviour
     /// </summary>
     private void GlobalMousePosition(int x, int y)
     {
-        globalMousePos.x = x;
-        globalMousePos.y = Screen.height - y;
+        MainThreadDispatcher.Enqueue(() =>
+        {
+            globalMousePos.x = x;
+            globalMousePos.y = Screen.height - y;
+        });
     }
 
 

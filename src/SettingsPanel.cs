@@ -312,10 +312,15 @@ public class SettingsPanel : MonoBehaviour
     {
         ScrollRect scrollCtrl = scrollViewIcons.GetComponent<ScrollRect>();
 
-        // Old preset buttons are destroyed before the reload. Destroy is deferred, so the content
-        // is empty only after this frame ends.
+        // Old preset buttons, with the sprites and textures made for them, are destroyed before the
+        // reload. Destroy is deferred, so the content is empty only after this frame ends.
         foreach (Transform child in scrollCtrl.content)
+        {
+            Sprite oldSprite = child.GetComponent<Image>().sprite;
+            Destroy(oldSprite.texture);
+            Destroy(oldSprite);
             Destroy(child.gameObject);
+        }
 
         string Iconfolder = Utils.GetIconDir();
         string[] iconFiles = Directory.GetFiles(Iconfolder, "*.png");
@@ -357,12 +362,13 @@ public class SettingsPanel : MonoBehaviour
 
             GameObject gadgetPrefab = Utils.GetGadgetPrefabFromBundle(path);
 
-            // Each bundle prefab must have a child named "preview" and a Gadget component. Missing
-            // either throws, and the remaining bundles are not loaded.
-            Transform previewTransform = gadgetPrefab
+            // Each bundle prefab must have a child named "preview" and a Gadget component; a bundle
+            // without them (or without a prefab) is skipped.
+            Transform previewTransform = gadgetPrefab == null ? null : gadgetPrefab
                 .GetComponentsInChildren<Transform>(true)
                 .FirstOrDefault(t => t.name == "preview");
-
+            if (previewTransform == null || gadgetPrefab.GetComponent<Gadget>() == null)
+                continue;
 
             SpriteRenderer spriteRend = previewTransform.GetComponentInChildren<SpriteRenderer>();
             Sprite gadgetSprite = spriteRend ? spriteRend.sprite : null;

@@ -23,12 +23,11 @@ public partial class TaskbarManager
 
         // Find window
         string processName = Process.GetCurrentProcess().ProcessName;
-        // The first process with this name is taken. With more than one copy running, that may not
-        // be this process.
+        // This process's own window, not that of another copy running under the same name.
         Process[] processes = Process.GetProcessesByName(processName);
         if (processes.Length > 0)
         {
-            hWnd = processes[0].MainWindowHandle;
+            hWnd = Process.GetCurrentProcess().MainWindowHandle;
 
             if (hWnd != IntPtr.Zero)
             {
@@ -59,6 +58,8 @@ public partial class TaskbarManager
     {
         if (taskbarSupported)
         {
+            // The list must be initialised before any other of its methods is called.
+            taskbarInstance.HrInit();
             taskbarInstance.DeleteTab(hwnd);
         }
     }

@@ -352,8 +352,9 @@ public class Utils : MonoBehaviour
     }
     /// <summary>
     /// A hit counts only when the selected collider reaches the other's bounds after they are
-    /// shrunk by overlapThreshold of their size on each side. A threshold of 0.25 on a 100-wide box
-    /// leaves a 50-wide core. A small brush against the edge is allowed.
+    /// shrunk by overlapThreshold of their size, half of it on each side. A threshold of 0.25 on a
+    /// 100-wide box leaves a 75-wide core, the 0.8 a drop uses a 20-wide one. A small brush against
+    /// the edge is allowed.
     /// </summary>
     public static bool IsOverlappingWithOtherElements(GameObject selectedObject, float overlapThreshold) // pagaidām izmanto ElementBase
     {
@@ -400,8 +401,10 @@ public class Utils : MonoBehaviour
             return null;
         }
 
-        // A bundle with no assets yields null, and Instantiate then throws.
-        GameObject gadget = GameObject.Instantiate(GetGadgetPrefabFromBundle(loadedFile), new Vector3(gadgetData.x, gadgetData.y, 0f), Quaternion.identity);
+        // A bundle with no assets yields null, and no gadget is made, as for a missing file.
+        GameObject gadgetPrefab = GetGadgetPrefabFromBundle(loadedFile);
+        if (gadgetPrefab == null) return null;
+        GameObject gadget = GameObject.Instantiate(gadgetPrefab, new Vector3(gadgetData.x, gadgetData.y, 0f), Quaternion.identity);
 
         // Copies the saved state onto the new instance. The parameter lists are assigned by
         // reference, not copied.
@@ -432,6 +435,7 @@ public class Utils : MonoBehaviour
         if (assetName.Length == 0)
         {
             Debug.LogError("❌ Bundle fails ir tukšs!: " + gadgetFile);
+            loadedBundle.Unload(false);
             return null;
         }
         GameObject gadget = loadedBundle.LoadAsset<GameObject>(assetName[0]);

@@ -86,7 +86,8 @@ public class WindowDetector
         GetWindowThreadProcessId(hWnd, out uint pid);
         try
         {
-            return Process.GetProcessById((int)pid).ProcessName;
+            using (Process process = Process.GetProcessById((int)pid))
+                return process.ProcessName;
         }
         catch
         {

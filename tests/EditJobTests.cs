@@ -114,7 +114,8 @@ public class EditJobTests
             RightClick(918, 378) + "screen\n" + Click(918, 405) + Click(918, 447) +
             Click(973, 531) + Click(973, 531) + Click(863, 531) + "screen\n" +
             Click(973, 489) + "type 7\nwait 0.3\nscreen\n" + Click(1500, 900) + "move 918 378\nwait 0.5\nscreen\n" +
-            RightClick(918, 378) + Click(918, 615) + "screen\n" +
+            "move 800 200\ndown\nwait 0.1\nmove 1000 300\nwait 0.1\nmove 1500 500\nwait 0.3\nup\nwait 0.3\n" + // box: icon and Ghost
+            RightClick(1323, 340) + Click(1800, 900) + RightClick(918, 378) + "screen\n" + Click(918, 615) + "screen\n" +
             RightClick(1323, 340) + Click(1323, 367) + "screen\nquit");
         var s = Screens(output);
         Assert.Contains("text \"Flight Mode\"", s[0]);
@@ -129,10 +130,12 @@ public class EditJobTests
         Assert.Contains("order=7", Line(s[5], IconA));
         Assert.DoesNotContain("Canvas/ContextMenu", s[6]);
         Assert.Contains("scale=(1.56, 1.56", Line(s[6], IconA)); // not animated: no hover growth
-        Assert.DoesNotContain("Icon(Clone)", s[7]);
+        // Opening the Ghost's menu with both selected left the icon's own Align (off) as it was.
+        Assert.Contains("ToggleAllignToGrid rect=(x:818.00, y:655.00, width:200.00, height:40.00) | image none | toggle off", s[7]);
+        Assert.DoesNotContain("Icon(Clone)", s[8]);
         // The Ghost's menu opened with Align on: unticking it shows the Ghost's own Flight Mode (off).
-        Assert.Contains("Toggle0 rect=(x:1223.00, y:651.00, width:200.00, height:40.00) | image none | toggle off", s[8]);
-        Assert.Contains("text \"Flight Mode\"", Line(s[8], "Canvas/ContextMenu/Toggle0/Label"));
+        Assert.Contains("Toggle0 rect=(x:1223.00, y:651.00, width:200.00, height:40.00) | image none | toggle off", s[9]);
+        Assert.Contains("text \"Flight Mode\"", Line(s[9], "Canvas/ContextMenu/Toggle0/Label"));
         Assert.DoesNotContain("Exception", output);
     }
 

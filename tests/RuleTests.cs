@@ -169,6 +169,24 @@ public class RuleTests : IDisposable
     }
 
     [Fact]
+    public void GadgetPresets_ABundleWhosePrefabIsNoGadgetIsSkipped_TheOthersAndTheControlsStillWork()
+    {
+        SceneBuilder.MakeBuildFolder();
+        string bundle = Path.GetDirectoryName(Application.dataPath) + "/Gadgets/plain.bundle";
+        File.WriteAllText(bundle, "assets/plain.prefab\n"); // a prefab without preview child or Gadget
+        try
+        {
+            EngineHost.LoadScene(() => { SceneBuilder.Build(); EngineHost.RegisterAsset("assets/plain.prefab", SceneBuilder.IconPrefab); });
+            loaded = true;
+            EngineHost.RunFrame(0.02f);
+            Assert.Equal(2, SceneBuilder.Settings.GetComponentsInChildren<GadgetPreset>(true).Length);
+            SceneBuilder.Settings.gridToggle.isOn = false;
+            Assert.False(SceneBuilder.Settings.horGridSlider.enabled);
+        }
+        finally { File.Delete(bundle); }
+    }
+
+    [Fact]
     public void StickToGrid_CentresInTheCell_OrHangsFromItsTopWithVerticalOffset()
     {
         Load();

@@ -88,6 +88,7 @@ namespace UnityEngine.UI
             get => m_IsOn;
             set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
         }
+        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
         public void OnPointerClick(PointerEventData eventData) { if (IsInteractable()) isOn = !isOn; }
     }
 

@@ -222,9 +222,15 @@ static int32_t queryInterface(ComObject* self, const GUID* iid, void** out) {
 static uint32_t addRef(ComObject* self) { return 2; }
 static uint32_t release(ComObject* self) { return 1; }
 static int32_t ok(ComObject* self) { return 0; }
-static int32_t deleteTab(ComObject* self, intptr_t h) { LOCK; deletedTab = h; UNLOCK; return 0; }
+// As on Windows, the list does nothing until HrInit has been called.
+static int taskbarInited;
+static int32_t hrInit(ComObject* self) { LOCK; taskbarInited = 1; UNLOCK; return 0; }
+static int32_t deleteTab(ComObject* self, intptr_t h) {
+    LOCK; int inited = taskbarInited; if (inited) deletedTab = h; UNLOCK;
+    return inited ? 0 : (int32_t)0x80004005;   // E_FAIL
+}
 // IUnknown, then HrInit, AddTab, DeleteTab, ActivateTab, SetActiveAlt, MarkFullscreenWindow, SetProgressValue, SetProgressState
-static void* taskbarVtbl[] = {queryInterface, addRef, release, ok, ok, deleteTab, ok, ok, ok, ok, ok};
+static void* taskbarVtbl[] = {queryInterface, addRef, release, hrInit, ok, deleteTab, ok, ok, ok, ok, ok};
 static ComObject taskbarList = {taskbarVtbl};
 
 int32_t CoCreateInstance(const GUID* clsid, void* outer, uint32_t ctx, const GUID* iid, void** out) {
