@@ -37,10 +37,11 @@ public class RuleTests : IDisposable
         if (Directory.Exists(Saves)) Directory.Delete(Saves, true);
     }
 
-    void Load()
+    // alsoBuild: a test's own addition to the scene the player builds.
+    void Load(Action alsoBuild = null)
     {
         SceneBuilder.MakeBuildFolder();
-        EngineHost.LoadScene(SceneBuilder.Build);
+        EngineHost.LoadScene(() => { SceneBuilder.Build(); alsoBuild?.Invoke(); });
         loaded = true;
         EngineHost.RunFrame(0.02f);
         EngineHost.RunFrame(0.02f);
@@ -176,9 +177,7 @@ public class RuleTests : IDisposable
         File.WriteAllText(bundle, "assets/plain.prefab\n"); // a prefab without preview child or Gadget
         try
         {
-            EngineHost.LoadScene(() => { SceneBuilder.Build(); EngineHost.RegisterAsset("assets/plain.prefab", SceneBuilder.IconPrefab); });
-            loaded = true;
-            EngineHost.RunFrame(0.02f);
+            Load(() => EngineHost.RegisterAsset("assets/plain.prefab", SceneBuilder.IconPrefab));
             Assert.Equal(2, SceneBuilder.Settings.GetComponentsInChildren<GadgetPreset>(true).Length);
             SceneBuilder.Settings.gridToggle.isOn = false;
             Assert.False(SceneBuilder.Settings.horGridSlider.enabled);
