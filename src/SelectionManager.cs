@@ -16,12 +16,12 @@ public class SelectionManager : MonoBehaviour
 
     /// <summary>
     /// startPos/endPos are local points in the selection box's parent and only draw the box.
-    /// startPos1/endPos1 are screen points from the hook and drive the physics query.
+    /// startScreenPos/endScreenPos are screen points from the hook and drive the physics query.
     /// </summary>
     private Vector2 startPos;
-    private Vector2 startPos1;
+    private Vector2 startScreenPos;
     private Vector2 endPos;
-    private Vector2 endPos1;
+    private Vector2 endScreenPos;
     private Vector2 globalMousePos;
 
     private Camera cam;
@@ -68,7 +68,7 @@ public class SelectionManager : MonoBehaviour
             {
                 DebugText3.debug += "\n SelectionManager >>> OnGlobalMouseLeftDown >>> Selection started!!!";
                 startSelection = true;
-                startPos1 = globalMousePos;
+                startScreenPos = globalMousePos;
 
                 // The visible box is drawn only in edit mode. Outside edit mode the drag still
                 // selects, but nothing is shown.
@@ -120,7 +120,7 @@ public class SelectionManager : MonoBehaviour
             {
                 if (selectionBox.gameObject.activeSelf)
                 {
-                    endPos1 = globalMousePos;
+                    endScreenPos = globalMousePos;
                     selectionBox.gameObject.SetActive(false);
                     HideSelectionBox();
                     SelectItems(" OnGlobalMouseLeftUp >>> selectionBox.gameObject.activeSelf");
@@ -131,7 +131,7 @@ public class SelectionManager : MonoBehaviour
             {
                 if (startSelection)
                 {
-                    endPos1 = globalMousePos;
+                    endScreenPos = globalMousePos;
                     SelectItems(" OnGlobalMouseLeftUp >>> startSelection");
                     OnSelection?.Invoke();
                     
@@ -162,15 +162,14 @@ public class SelectionManager : MonoBehaviour
         // dragging in any direction works. Dragging from (200,50) to (100,150) gives position
         // (100,50) and size (100,100).
         Vector2 bottomLeft = new Vector2(Mathf.Min(startPos.x, endPos.x), Mathf.Min(startPos.y, endPos.y));
-        Vector2 topRight = new Vector2(Mathf.Abs(endPos.x - startPos.x), Mathf.Abs(endPos.y - startPos.y));
+        Vector2 size = new Vector2(Mathf.Abs(endPos.x - startPos.x), Mathf.Abs(endPos.y - startPos.y));
 
         selectionBox.anchoredPosition = bottomLeft;
-        selectionBox.sizeDelta = topRight;
+        selectionBox.sizeDelta = size;
     }
     void HideSelectionBox()
     {
-        Vector2 topRight = new Vector2(Mathf.Abs(0), Mathf.Abs(0));
-        selectionBox.sizeDelta = topRight;
+        selectionBox.sizeDelta = Vector2.zero;
         selectionBox.gameObject.SetActive(false);
     }
 
@@ -178,12 +177,12 @@ public class SelectionManager : MonoBehaviour
     {
         DebugText3.debug += "\n SelectionManager >>> SelectItems >>> " + info;
 
-        Debug.Log($"startPos: {startPos1}, endPos: {endPos1}");
+        Debug.Log($"startPos: {startScreenPos}, endPos: {endScreenPos}");
 
         // The z is the camera's distance to the z=0 plane, so ScreenToWorldPoint lands on the
         // plane where the 2D colliders are.
-        Vector3 screenStart = new Vector3(startPos1.x, startPos1.y, -cam.transform.position.z);
-        Vector3 screenEnd = new Vector3(endPos1.x, endPos1.y, -cam.transform.position.z);
+        Vector3 screenStart = new Vector3(startScreenPos.x, startScreenPos.y, -cam.transform.position.z);
+        Vector3 screenEnd = new Vector3(endScreenPos.x, endScreenPos.y, -cam.transform.position.z);
 
         Vector2 worldStart = cam.ScreenToWorldPoint(screenStart);
         Vector2 worldEnd = cam.ScreenToWorldPoint(screenEnd);
