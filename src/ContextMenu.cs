@@ -71,7 +71,7 @@ public class ContextMenu : MonoBehaviour {
             if (selectedElement != null)
             {
                 selectedElement.IncreaseSortingOrder(1);
-                inputFieldSortingOrder.text = selectedElement.SortingOrder.ToString() ?? "";
+                inputFieldSortingOrder.text = selectedElement.SortingOrder.ToString();
             }
         }
     }
@@ -83,7 +83,7 @@ public class ContextMenu : MonoBehaviour {
             if (selectedElement != null)
             {
                 selectedElement.DecreaseSortingOrder(1);
-                inputFieldSortingOrder.text = selectedElement.SortingOrder.ToString() ?? "";
+                inputFieldSortingOrder.text = selectedElement.SortingOrder.ToString();
             }
         }
     }
@@ -148,7 +148,7 @@ public class ContextMenu : MonoBehaviour {
                     // selected element.
                     toggleAllignToGrid.SetIsOnWithoutNotify(myIcon.AllignToGrid);
                     toggle0.SetIsOnWithoutNotify(myIcon.Animated);
-                    inputFieldSortingOrder.text = myIcon.SortingOrder.ToString() ?? "";
+                    inputFieldSortingOrder.text = myIcon.SortingOrder.ToString();
                 }
             }
 
@@ -167,7 +167,7 @@ public class ContextMenu : MonoBehaviour {
                 inputFieldSortingOrder.gameObject.SetActive(true);
 
                 toggleAllignToGrid.SetIsOnWithoutNotify(myGadget.AllignToGrid);
-                inputFieldSortingOrder.text = myGadget.SortingOrder.ToString() ?? "";
+                inputFieldSortingOrder.text = myGadget.SortingOrder.ToString();
 
                 // Only gadgetId 1 uses toggle0; for it, toggle0 mirrors boolParamList[0] and hides
                 // while grid alignment is on.

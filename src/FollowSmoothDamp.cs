@@ -58,7 +58,7 @@ public class FollowSmoothDamp : MonoBehaviour
         {
             // The global hook position is used outside the editor because Input.mousePosition may
             // not update while another window has focus.
-            Vector3 worldMousePosition = Camera.main.ScreenToWorldPoint(Application.isEditor ? Input.mousePosition : (Vector3)globalMousePos);
+            Vector3 worldMousePosition = Camera.main.ScreenToWorldPoint(Application.isEditor ? Input.mousePosition : globalMousePos);
             // The offset points away from the cursor, keeping the follower on the far side of its
             // parent from the mouse.
             targetOffset.Set(worldMousePosition.x < transform.position.x ? Mathf.Abs(targetOffset.x) : -Mathf.Abs(targetOffset.x), targetOffset.y, 0);

@@ -46,7 +46,7 @@ public class Ghost : Gadget
 
 	
 	// Flight mode is persisted as the first bool parameter and read back here.
-	flightMode = (boolParamList[0]);
+	flightMode = boolParamList[0];
 
 	scale = transform.localScale;
 
@@ -65,8 +65,8 @@ public class Ghost : Gadget
 	scale.y = transform.localScale.y;
 	scale.y = Mathf.Abs(scale.y);
 	transform.localScale = scale;
-	leaf1.GetComponent<FollowSmoothDamp>().FlipTargetOffset(scale.x < 0 ? true : false);
-	leaf2.GetComponent<FollowSmoothDamp>().FlipTargetOffset(scale.x < 0 ? true : false);
+	leaf1.GetComponent<FollowSmoothDamp>().FlipTargetOffset(scale.x < 0);
+	leaf2.GetComponent<FollowSmoothDamp>().FlipTargetOffset(scale.x < 0);
 	ScaleLeaves(scale.x);
     }
 
@@ -182,8 +182,8 @@ public class Ghost : Gadget
 		targetOffset.Set(cursorPos.x < transform.position.x ? targetOffsetX : -targetOffsetX,targetOffset.y,0);  
 		targetOffset.Set(targetOffset.x,cursorPos.y < transform.position.y ? targetOffsetY : -targetOffsetY,0);
 
-		leaf1.GetComponent<FollowSmoothDamp>().FlipTargetOffset(scale.x < 0 ? true : false);
-		leaf2.GetComponent<FollowSmoothDamp>().FlipTargetOffset(scale.x < 0 ? true : false);
+		leaf1.GetComponent<FollowSmoothDamp>().FlipTargetOffset(scale.x < 0);
+		leaf2.GetComponent<FollowSmoothDamp>().FlipTargetOffset(scale.x < 0);
 	    }
 	}
     }

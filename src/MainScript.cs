@@ -417,7 +417,7 @@ public class MainScript : MonoBehaviour
         Vector2 spriteWorldSize = element.GetComponent<SpriteRenderer>().sprite.rect.size / spriteRectToWorldRatio;
         DebugText3.debug += "\n spriteWorldSize " +spriteWorldSize;
         
-        float scaleFactor = desiredWorldIconSize / spriteRectToWorldRatio / Mathf.Max(spriteWorldSize.x, spriteWorldSize.y); ;
+        float scaleFactor = desiredWorldIconSize / spriteRectToWorldRatio / Mathf.Max(spriteWorldSize.x, spriteWorldSize.y);
         DebugText3.debug += "\n scaleFactor " + scaleFactor;
         float iconScale = element.transform.localScale.x;        
         element.transform.localScale = new Vector3(scaleFactor * iconScale, scaleFactor * iconScale, 1); //korekcija lai atbilstu savam izmēram pasaulē
@@ -614,7 +614,7 @@ public class MainScript : MonoBehaviour
             {
                 n.scale = 0.3f;
             }
-            n.sortingOrder = (Utils.GetLargestSortingOrderForGadget() + 2);
+            n.sortingOrder = Utils.GetLargestSortingOrderForGadget() + 2;
             n.allignTogrid = false;
             n.command = "";
             n.boolParamCnt = selectedGadgetPresetBoolParamCont;

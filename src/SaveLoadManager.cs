@@ -17,7 +17,7 @@ public class SaveLoadManager : MonoBehaviour
     static string savesDir = exePath + "/Saves/";
 
 
-    static string savesDirEditor = (Environment.CurrentDirectory + "/Saves/");
+    static string savesDirEditor = Environment.CurrentDirectory + "/Saves/";
 
 
     public static System.Action OnSaveFileLoaded;
@@ -96,7 +96,7 @@ public class SaveLoadManager : MonoBehaviour
             Directory.CreateDirectory(GetSaveDir());
         }
 
-        SimpleFileBrowser.FileBrowser.SetFilters(true, new FileBrowser.Filter("DSF Files", ".dsf"));
+        FileBrowser.SetFilters(true, new FileBrowser.Filter("DSF Files", ".dsf"));
 
         FileBrowser.SetDefaultFilter(".dsf");
 
@@ -312,7 +312,7 @@ public class SaveLoadManager : MonoBehaviour
     public static void LoadDesktop(string filePath)
     {
 
-        if (!System.IO.File.Exists(filePath))
+        if (!File.Exists(filePath))
         {
             Debug.LogWarning("Icon save file not found. Using default settings.");
             return;
@@ -480,7 +480,7 @@ public class SaveLoadManager : MonoBehaviour
 
     public static void LoadConfig()
     {
-        if (!System.IO.File.Exists(GetSaveDir() + CONFIG_FILENAME))
+        if (!File.Exists(GetSaveDir() + CONFIG_FILENAME))
         {
             Debug.LogWarning("Config file not found. Using default settings.");
             return;

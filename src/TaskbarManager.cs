@@ -31,7 +31,7 @@ public partial class TaskbarManager
 
             if (hWnd != IntPtr.Zero)
             {
-                Utils.Log("hWnd != IntPtr.Zero " + "");
+                Utils.Log("hWnd != IntPtr.Zero");
                 DeleteTab(hWnd);
             }
             else
