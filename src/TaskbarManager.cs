@@ -23,10 +23,10 @@ public partial class TaskbarManager
 
         // Find window
         string processName = Process.GetCurrentProcess().ProcessName;
-        // This process's own window, not that of another copy running under the same name.
         Process[] processes = Process.GetProcessesByName(processName);
         if (processes.Length > 0)
         {
+            // This process's own window, not that of another copy running under the same name.
             hWnd = Process.GetCurrentProcess().MainWindowHandle;
 
             if (hWnd != IntPtr.Zero)
